@@ -1,0 +1,53 @@
+using System;
+using System.Linq;
+using System.Data;
+using System.Text.RegularExpressions;
+
+namespace simiExecutEnviroment
+{
+    /// <summary>
+    /// Evaluates test-case value expressions with DataTable.Compute.
+    /// </summary>
+    class Expression
+    {
+        public static char[] ExpressionChars = { '$', '>', '<', '=', '!', '+', '-', '*', '/' };
+        public static long Caculate(string strExpression, int referValue)
+        {
+            DataTable dtble = new System.Data.DataTable();
+            long val = 0;
+            // The expression must evaluate to a boolean once $value is substituted, or the cast to
+            // bool throws. Candidates are redrawn until the condition holds, so an unsatisfiable
+            // condition never ends the loop.
+            if (strExpression.Contains("$value"))
+            {
+                Random r = new Random();
+                val = r.Next();
+                string strtemp = strExpression.Replace("$value", val.ToString());
+                Regex reg = new Regex(@"\d");
+                // Matches only the first single digit of the expression, so a bound such as 25 is
+                // read as 2.
+                Match m = reg.Match(strExpression);
+                int j = 0;
+                while (!(bool)dtble.Compute(strtemp, ""))
+                {
+                    if (j % 2 == 0)
+                    {
+                        val = r.Next(0, int.Parse(m.Value) + 1);
+                    }
+                    else
+                    {
+                        val = r.Next(int.Parse(m.Value), 0);
+                    }
+                    strtemp = strExpression.Replace("$value", val.ToString());
+                    j++;
+                }
+            }
+            else if (strExpression.Contains("$previous"))
+            {
+                strExpression = strExpression.Replace("$previous", referValue.ToString());
+                val = long.Parse(dtble.Compute(strExpression, "").ToString());
+            }
+            return val;
+        }
+    }
+}
