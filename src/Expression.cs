@@ -23,9 +23,9 @@ namespace simiExecutEnviroment
                 Random r = new Random();
                 val = r.Next();
                 string strtemp = strExpression.Replace("$value", val.ToString());
-                Regex reg = new Regex(@"\d");
-                // Matches only the first single digit of the expression, so a bound such as 25 is
-                // read as 2.
+                Regex reg = new Regex(@"\d+");
+                // The first number of the expression is the bound; candidates are drawn below and
+                // above it.
                 Match m = reg.Match(strExpression);
                 int j = 0;
                 while (!(bool)dtble.Compute(strtemp, ""))
@@ -36,7 +36,7 @@ namespace simiExecutEnviroment
                     }
                     else
                     {
-                        val = r.Next(int.Parse(m.Value), 0);
+                        val = r.Next(int.Parse(m.Value), int.MaxValue);
                     }
                     strtemp = strExpression.Replace("$value", val.ToString());
                     j++;

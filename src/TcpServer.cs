@@ -181,13 +181,11 @@ namespace simiExecutEnviroment
             if (Form1.GetInstance().GetSimiMsgFieldError())
             {
                 Random random = new Random();
-                // Next's upper bound is exclusive and Count - 1 is passed, so the last message is
-                // never chosen. The loop spins forever if no other message is a send message; with
-                // a single message, Next(0) always returns 0.
-                errorIndex = random.Next(_curCaseParser.GetAllMsgs().Count - 1);
+                // Picks any message of the case until it is one this program sends.
+                errorIndex = random.Next(_curCaseParser.GetAllMsgs().Count);
                 while (!(_curCaseParser.GetAllMsgs()[errorIndex] as Message).IsRecvMsg)
                 {
-                    errorIndex = random.Next(_curCaseParser.GetAllMsgs().Count - 1);
+                    errorIndex = random.Next(_curCaseParser.GetAllMsgs().Count);
                 }
             }
 
@@ -238,12 +236,18 @@ namespace simiExecutEnviroment
                         {
                             int prevTimeout = _clientSock.ReceiveTimeout;				//记录当前超时时间
                             // A 2 ms wait catches a background periodic message that arrived out
-                            // of order before this send. Receive throwing on timeout lands in the
-                            // SocketException handler and ends the run.
+                            // of order before this send; a timeout means there was none.
                             _clientSock.ReceiveTimeout = 2;							//修改超时时间为2毫秒
                                                                                     //超时时间内无消息到来，执行本次单点测试消息的发送
                                                                                     //若有消息到来，表示是后台持续性消息，执行发送
-                            lenData = _clientSock.Receive(data, MSG_LEN, SocketFlags.None);
+                            try
+                            {
+                                lenData = _clientSock.Receive(data, MSG_LEN, SocketFlags.None);
+                            }
+                            catch (SocketException ex) when (ex.SocketErrorCode == SocketError.TimedOut || ex.SocketErrorCode == SocketError.WouldBlock)
+                            {
+                                lenData = 0;
+                            }
                             _clientSock.ReceiveTimeout = prevTimeout;        //重放原先超时时间
                             if (lenData > 0)
                             {

@@ -58,10 +58,10 @@ class caseParser
                 // bool.Parse throw.
                 string isBackGroundMsg = node.Attributes["background"].Value.ToString();
                 bool blIsBackGroundMsg = bool.Parse(isBackGroundMsg);
-                // If the name is not in the interface definition, GetMessage returns null, and
-                // that null is passed to the copy constructor.
+                // If the name is not in the interface definition, GetMessage returns null and the
+                // message is skipped.
                 Message msg = new Message(IcdParser.GetMessage(msgName));
-                if (msg != null)
+                if (IcdParser.GetMessage(msgName) != null)
                 {
                     if (node.Attributes["direction"].Value.ToString().Equals("recv"))
                     {
