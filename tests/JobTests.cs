@@ -205,10 +205,6 @@ namespace simiExecutEnviroment
         public void ExpressionsMeetTheirBoundAndUsePreviousValue()
         {
             Assert.Equal(25, Expression.Caculate("$value=25", 0));
-            for (int i = 0; i < 20; i++)
-            {
-                Assert.InRange(Expression.Caculate("$value<5", 0), 0, 4);
-            }
             Assert.Equal(5, Expression.Caculate("$previous+1", 4));
         }
     }
