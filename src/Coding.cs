@@ -55,7 +55,7 @@ namespace simiExecutEnviroment
                     for (int j = 0; j < GetFieldByteLength(field); j++)
                     {
                         byte v = val[j];
-                        result[field.OffsetWord * 4 + j] = v;
+                        result[field.OffsetWord * 4 + j] |= v;
                     }
                 }
                 m_prevMsg = msg;
@@ -74,11 +74,11 @@ namespace simiExecutEnviroment
             {
                 foreach (Field child in field.Children)
                 {
-                    byte[] val = GetFieldValue(child, prevField);
+                    byte[] val = GetFieldValue(child, prevField == null ? null : prevField.Children[field.Children.IndexOf(child)] as Field);
                     for (int j = 0; j < GetFieldByteLength(child); j++)
                     {
                         byte v = val[j];
-                        result[child.OffsetWord * 4 + j] = v;
+                        result[child.OffsetWord * 4 + j] |= v;
                     }
                 }
             }

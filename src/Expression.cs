@@ -42,7 +42,7 @@ namespace simiExecutEnviroment
                     j++;
                 }
             }
-            else if (strExpression.Contains("$previous"))
+            else
             {
                 strExpression = strExpression.Replace("$previous", referValue.ToString());
                 val = long.Parse(dtble.Compute(strExpression, "").ToString());

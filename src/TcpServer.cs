@@ -88,6 +88,7 @@ namespace simiExecutEnviroment
                 _ClientTestTimer = new System.Threading.Timer(ClientAliveTest);
                 // Fires immediately and then every 1000 ms for the connection probe.
                 _ClientTestTimer.Change(0, 1000);
+                ret = true;
             }
             catch (System.Exception e)
             {
@@ -106,6 +107,10 @@ namespace simiExecutEnviroment
             // Closing the listening socket unblocks Accept so the connect thread can see the
             // cleared flag and exit.
             _serverSock.Close();
+            if (_ClientTestTimer != null)
+            {
+                _ClientTestTimer.Dispose();
+            }
             if (_serverConThread != null)
             {
                 // Threads get 500 ms to finish on their own before being aborted.
@@ -130,8 +135,9 @@ namespace simiExecutEnviroment
 
         private void ServerConnectThread()
         {
-            // A fresh socket is created here because Stop closes the one made in the constructor,
-            // and a closed socket cannot be rebound.
+            // The previous socket is closed and a fresh one created, because a closed socket
+            // cannot be rebound.
+            _serverSock.Close();
             _serverSock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             IPAddress mIpAddress = Dns.Resolve(IPAddress.Any.ToString()).AddressList[0];
             IPEndPoint clientip = new IPEndPoint(mIpAddress, 8819);
@@ -178,10 +184,11 @@ namespace simiExecutEnviroment
             bool backgrundflag = false;             
             int errorIndex=-1;
 
-            if (Form1.GetInstance().GetSimiMsgFieldError())
+            if (Form1.GetInstance().GetSimiMsgFieldError() && _curCaseParser.GetAllMsgs().Cast<Message>().Any(m => m.IsRecvMsg))
             {
                 Random random = new Random();
-                // Picks any message of the case until it is one this program sends.
+                // Picks any message of the case until it is one this program sends; a case that
+                // sends nothing has none to pick.
                 errorIndex = random.Next(_curCaseParser.GetAllMsgs().Count);
                 while (!(_curCaseParser.GetAllMsgs()[errorIndex] as Message).IsRecvMsg)
                 {

@@ -99,9 +99,9 @@ class caseParser
                 }
                 strCaseFn = Form1.GetInstance().GetTestCaseWorkspacePath() + "\\" + strCaseFn.Replace("/", "\\");
                 // Folds the doubled separator that appears when the workspace path already ends in
-                // a backslash. A referenced file that refers back to this one recurses with no
-                // limit.
-                strCaseFn = strCaseFn.Replace("\\\\", "\\");
+                // a backslash; a leading one (a network share) is kept. A referenced file that
+                // refers back to this one recurses with no limit.
+                strCaseFn = strCaseFn.Substring(0, 1) + strCaseFn.Substring(1).Replace("\\\\", "\\");
                 msgs.AddRange(GetCaseMessages(strCaseFn));
             }
         }
@@ -201,7 +201,7 @@ class caseParser
         if (periodNodes.Count() > 0)
         {
             int periodCount = int.Parse(node.Attributes["periodCount"].Value);
-            int initPeriodCount = 1;
+            int initPeriodCount = int.Parse(periodNodes[0].Attributes["value"].Value);
             Message tmpMsg = null;
             foreach (XmlNode perioNode in periodNodes)
             {

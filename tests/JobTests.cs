@@ -111,11 +111,15 @@ namespace simiExecutEnviroment
             File.WriteAllText("case_unknown.xml", "<testcase><messageBlock>" +
                 "<message name=\"不存在\" background=\"false\" direction=\"recv\"><field name=\"x\">1</field></message>" +
                 "<message name=\"控制命令\" background=\"false\" direction=\"recv\"><field name=\"命令\">1</field></message>" +
+                "<message name=\"控制命令\" background=\"false\" direction=\"recv\" periodCount=\"3\">" +
+                "<period value=\"2\"><field name=\"命令\">2</field></period></message>" +
                 "</messageBlock></testcase>");
             caseParser parser = new caseParser();
             parser.Load("case_unknown.xml");
-            Assert.Single(parser.GetAllMsgs());
+            // The periodic message starts at step 2, so it is played for steps 2 and 3.
+            Assert.Equal(3, parser.GetAllMsgs().Count);
             Assert.Equal("控制命令", (parser.GetAllMsgs()[0] as Message).MsgName);
+            Assert.Equal("2", ((parser.GetAllMsgs()[2] as Message).Fields[0] as Field).Value);
         }
 
         [Fact]
@@ -187,7 +191,21 @@ namespace simiExecutEnviroment
         public void FieldErrorInvertsTheOnlySentMessageEvenWhenLast()
         {
             Box("checkBoxFieldError").Checked = true;
-            NetworkStream stream = StartAndConnect("samples/case_status.xml", "error.log");
+            // A case with nothing to send has no message to invert and still plays to its end.
+            File.WriteAllText("case_await.xml", "<testcase><messageBlock>" +
+                "<message name=\"状态回报\" background=\"false\" direction=\"send\"><field name=\"状态\">0</field></message>" +
+                "</messageBlock></testcase>");
+            NetworkStream stream = StartAndConnect("case_await.xml", "error.log");
+            try
+            {
+                SendFrame(stream, 2);
+                Assert.Null(ReadFrame(stream));
+            }
+            finally
+            {
+                TcpServer.GetInstance().Stop();
+            }
+            stream = StartAndConnect("samples/case_status.xml", "error.log");
             try
             {
                 SendFrame(stream, 2);
@@ -199,6 +217,35 @@ namespace simiExecutEnviroment
             {
                 Stop();
             }
+        }
+
+        [Fact]
+        public void FieldsSharingAWordAreCombinedAndChildrenKeepTheirPreviousValue()
+        {
+            IcdParser.Load(Icd);
+            Message msg = new Message();
+            msg.MsgName = "打包";
+            msg.TopicId = 1;
+            Field parent = new Field();
+            parent.Len = 32;
+            parent.Children.Add(NibbleField(0, 0, "$previous+1"));
+            parent.Children.Add(NibbleField(0, 4, "3"));
+            msg.Fields.Add(parent);
+            msg.Fields.Add(NibbleField(1, 0, "5"));
+            msg.Fields.Add(NibbleField(1, 4, "6"));
+            byte[] first = Coding.GetMsgContent(msg, false);
+            Assert.Equal(new byte[] { 0x31, 0x65 }, new[] { first[0], first[4] });
+            Assert.Equal(0x32, Coding.GetMsgContent(msg, false)[0]);
+        }
+
+        static Field NibbleField(int offsetWord, int offsetBit, string value)
+        {
+            Field field = new Field();
+            field.Len = 4;
+            field.OffsetWord = offsetWord;
+            field.OffsetBit = offsetBit;
+            field.Value = value;
+            return field;
         }
 
         [Fact]
