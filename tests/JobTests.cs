@@ -105,7 +105,7 @@ namespace simiExecutEnviroment
         }
 
         [Fact]
-        public void CaseSkipsMessageMissingFromIcd()
+        public void CaseSkipsMessageMissingFromIcdAndStartsAtFirstPeriod()
         {
             IcdParser.Load(Icd);
             File.WriteAllText("case_unknown.xml", "<testcase><messageBlock>" +
