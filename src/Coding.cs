@@ -91,7 +91,7 @@ namespace simiExecutEnviroment
                     string exp = field.Value.ToString();
                     // Expressions receive the previous field's integer value, or 0 when there is
                     // none.
-                    valInt64 = (UInt64)Expression.Caculate(exp, prevField == null ? 0 : prevField.IntValue);
+                    valInt64 = (UInt64)Expression.Calculate(exp, prevField == null ? 0 : prevField.IntValue);
                 }
                 else
                 {

@@ -11,7 +11,7 @@ namespace simiExecutEnviroment
     class Expression
     {
         public static char[] ExpressionChars = { '$', '>', '<', '=', '!', '+', '-', '*', '/' };
-        public static long Caculate(string strExpression, int referValue)
+        public static long Calculate(string strExpression, int referValue)
         {
             DataTable dtble = new System.Data.DataTable();
             long val = 0;

@@ -27,7 +27,7 @@ namespace simiExecutEnviroment
             // signals must be parsed first.
             ParseFields(xmldoc);
             ParseTopics(xmldoc);
-            PaseMessge(xmldoc);
+            ParseMessages(xmldoc);
             
             Form1.GetInstance().WriteLog(string.Format("主题个数:{0}, 消息个数:{1}", m_Topics.Count,m_Msgs.Count));
         }
@@ -144,7 +144,7 @@ namespace simiExecutEnviroment
             }
             return true;
         }
-        private static bool PaseMessge(XmlDocument doc)
+        private static bool ParseMessages(XmlDocument doc)
         {
             try
             {

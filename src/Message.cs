@@ -93,8 +93,8 @@ namespace simiExecutEnviroment
                 // so the copy's field tree is independent of the source.
                 foreach (Field f in msg.Fields)
                 {
-                    Field new_topic = new Field(f);
-                    this.Fields.Add(new_topic);
+                    Field newField = new Field(f);
+                    this.Fields.Add(newField);
                 }
             }
         }

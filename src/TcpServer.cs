@@ -140,8 +140,8 @@ namespace simiExecutEnviroment
             _serverSock.Close();
             _serverSock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             IPAddress mIpAddress = Dns.Resolve(IPAddress.Any.ToString()).AddressList[0];
-            IPEndPoint clientip = new IPEndPoint(mIpAddress, 8819);
-            _serverSock.Bind(clientip);
+            IPEndPoint serverEndPoint = new IPEndPoint(mIpAddress, 8819);
+            _serverSock.Bind(serverEndPoint);
 
             while (_serConRunFlag)
             {
@@ -156,7 +156,7 @@ namespace simiExecutEnviroment
                         "执行器已连接..... ..端口:" + ((IPEndPoint)(_clientSock.RemoteEndPoint)).Port +
                         ".....执行用例:" + _curCaseParser.GetName(), true);
                     ++_curCaseIndex;
-                    _serverCmdThread = new Thread(ServerRecieveThread);
+                    _serverCmdThread = new Thread(ServerReceiveThread);
                     // The previous command thread is not stopped; a new connection replaces
                     // _clientSock, which both threads then use.
                     _serCmdRunFlag = true;
@@ -173,15 +173,15 @@ namespace simiExecutEnviroment
         public void test()
         {
             this._serCmdRunFlag = true;
-            ServerRecieveThread();
+            ServerReceiveThread();
         }
 
-        private void ServerRecieveThread()
+        private void ServerReceiveThread()
         {
             byte[] data = new byte[8192];
             int i = 0;
             DateTime tm;
-            bool backgrundflag = false;             
+            bool backgroundFlag = false;             
             int errorIndex=-1;
 
             if (Form1.GetInstance().GetSimiMsgFieldError() && _curCaseParser.GetAllMsgs().Cast<Message>().Any(m => m.IsRecvMsg))
@@ -220,7 +220,7 @@ namespace simiExecutEnviroment
                     }
                     if (msg.IsBackgroundMsg)
                     {
-                        backgrundflag = true;
+                        backgroundFlag = true;
                     }
 
                     if (msg.IsRecvMsg == false)
@@ -239,7 +239,7 @@ namespace simiExecutEnviroment
                     else
                     {
                         //如果是单点测试，且有后台周期消息，信息有可能出现前后颠倒，这时需要判断是单点消息还是后台周期消息
-                        if (backgrundflag)
+                        if (backgroundFlag)
                         {
                             int prevTimeout = _clientSock.ReceiveTimeout;				//记录当前超时时间
                             // A 2 ms wait catches a background periodic message that arrived out
@@ -300,7 +300,7 @@ namespace simiExecutEnviroment
                     ++i;
                     if ((Form1.GetInstance().Controls["checkBox1"] as CheckBox).Checked)
                     {
-                        SendInpectMsgByRandom();
+                        SendInspectMsgByRandom();
                     }
 
                     // Holds each step to at least 15 ms after the last send or receive; Ticks /
@@ -327,7 +327,7 @@ namespace simiExecutEnviroment
 
         }
 
-        private void SendInpectMsgByRandom()
+        private void SendInspectMsgByRandom()
         {
             if (_inspectTopicId == null || _inspectTopicId.Count == 0)
             {

@@ -30,11 +30,11 @@ class caseParser
         m_msgs.AddRange(GetCaseMessages(fn));
         // Every message not marked recv is counted as sent, so the logged sent count is the total
         // minus the receive count.
-        var nRecMessages = from msg in m_msgs.Cast<Message>()
+        var recvMessages = from msg in m_msgs.Cast<Message>()
                            where msg.IsRecvMsg
                            select msg;
 
-        Form1.GetInstance().WriteLog(string.Format("用例名称:{0}, 发送消息个数:{1}, 接收消息个数:{2}", fn.Substring(fn.LastIndexOf("\\") + 1), m_msgs.Count - nRecMessages.Count(), nRecMessages.Count()), true);
+        Form1.GetInstance().WriteLog(string.Format("用例名称:{0}, 发送消息个数:{1}, 接收消息个数:{2}", fn.Substring(fn.LastIndexOf("\\") + 1), m_msgs.Count - recvMessages.Count(), recvMessages.Count()), true);
         
     }
 
@@ -143,15 +143,15 @@ class caseParser
     /// </summary>
     private void DealBackGroundMsg(ref Message msg, XmlNode node)
     {
-        List<XmlNode> repeatConirmNodes = node.ChildNodes.Cast<XmlNode>().Where(n => n.Name.Equals("period")).ToList();
-        if (repeatConirmNodes.Count() > 0)
+        List<XmlNode> periodNodes = node.ChildNodes.Cast<XmlNode>().Where(n => n.Name.Equals("period")).ToList();
+        if (periodNodes.Count() > 0)
         {
             SortedList periodMsgs = new SortedList();
-            foreach (XmlNode repeatConirmNode in repeatConirmNodes)
+            foreach (XmlNode periodNode in periodNodes)
             {
-                int index = repeatConirmNodes.IndexOf(repeatConirmNode);
-                int repeat = int.Parse(repeatConirmNode.Attributes["value"].Value);
-                List<XmlNode> fieldNodes = repeatConirmNode.ChildNodes.Cast<XmlNode>().Where(n => n.Name.Equals("field")).ToList();
+                int index = periodNodes.IndexOf(periodNode);
+                int repeat = int.Parse(periodNode.Attributes["value"].Value);
+                List<XmlNode> fieldNodes = periodNode.ChildNodes.Cast<XmlNode>().Where(n => n.Name.Equals("field")).ToList();
                 int i = 0;
                 Message msg1 = new Message(msg);
                 // Fields are matched to field elements by position, not by name; fewer field
@@ -203,10 +203,10 @@ class caseParser
             int periodCount = int.Parse(node.Attributes["periodCount"].Value);
             int initPeriodCount = int.Parse(periodNodes[0].Attributes["value"].Value);
             Message tmpMsg = null;
-            foreach (XmlNode perioNode in periodNodes)
+            foreach (XmlNode periodNode in periodNodes)
             {
-                int index = periodNodes.IndexOf(perioNode);
-                int repeat = int.Parse(perioNode.Attributes["value"].Value);
+                int index = periodNodes.IndexOf(periodNode);
+                int repeat = int.Parse(periodNode.Attributes["value"].Value);
                 // Compared by value, not position, so an earlier period with the same value as the
                 // last one also takes this branch.
                 if (repeat == int.Parse(periodNodes.Last().Attributes["value"].Value))
@@ -230,7 +230,7 @@ class caseParser
                         initPeriodCount++;
                         // The period node is passed as the node, so its own field children are
                         // applied and the message is appended in the else branch below.
-                        DealMsgField(ref nextMsg, perioNode, msgList);
+                        DealMsgField(ref nextMsg, periodNode, msgList);
                     }
                 }
                 else
@@ -249,7 +249,7 @@ class caseParser
                             nextMsg = tmpMsg;
                         }
                         initPeriodCount++;
-                        DealMsgField(ref nextMsg, perioNode, msgList);
+                        DealMsgField(ref nextMsg, periodNode, msgList);
                     }
                 }
             }

@@ -251,8 +251,8 @@ namespace simiExecutEnviroment
         [Fact]
         public void ExpressionsMeetTheirBoundAndUsePreviousValue()
         {
-            Assert.Equal(25, Expression.Caculate("$value=25", 0));
-            Assert.Equal(5, Expression.Caculate("$previous+1", 4));
+            Assert.Equal(25, Expression.Calculate("$value=25", 0));
+            Assert.Equal(5, Expression.Calculate("$previous+1", 4));
         }
     }
 }
