@@ -54,13 +54,12 @@ namespace simiExecutEnviroment
                     }
                     for (int j = 0; j < GetFieldByteLength(field); j++)
                     {
-                        byte v = val[j];
-                        result[field.OffsetWord * 4 + j] |= v;
+                        result[field.OffsetWord * 4 + j] |= val[j];
                     }
                 }
                 m_prevMsg = msg;
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
             }
             return result;
@@ -77,8 +76,7 @@ namespace simiExecutEnviroment
                     byte[] val = GetFieldValue(child, prevField == null ? null : prevField.Children[field.Children.IndexOf(child)] as Field);
                     for (int j = 0; j < GetFieldByteLength(child); j++)
                     {
-                        byte v = val[j];
-                        result[child.OffsetWord * 4 + j] |= v;
+                        result[child.OffsetWord * 4 + j] |= val[j];
                     }
                 }
             }
@@ -113,9 +111,8 @@ namespace simiExecutEnviroment
 
         private static int GetFieldByteLength(Field field)
         {
-            int uLen = 0;
             // Rounds bits up to whole bytes: 12 bits gives 2 bytes.
-            uLen=(int)(field.Len / 8);
+            int uLen=field.Len / 8;
             if (field.Len % 8 != 0)
             {
                 uLen += 1;

@@ -90,10 +90,7 @@ namespace simiExecutEnviroment
                 _ClientTestTimer.Change(0, 1000);
                 ret = true;
             }
-            catch (System.Exception e)
-            {
-            }
-            finally
+            catch (System.Exception)
             {
             }
 
@@ -162,7 +159,7 @@ namespace simiExecutEnviroment
                     _serCmdRunFlag = true;
                     _serverCmdThread.Start();
                 }
-                catch (System.Exception e)
+                catch (System.Exception)
                 {
                 }
             }
@@ -232,7 +229,6 @@ namespace simiExecutEnviroment
                         if (lenData > 0)
                         {
                             int topicId = Coding.GetInt32(data, 0);
-                            int srcId = Coding.GetInt32(data, 8);
                             Form1.GetInstance().WriteLog(String.Format("接收到消息,主题:{0} ", topicId),true);
                         }
                     }
@@ -334,9 +330,8 @@ namespace simiExecutEnviroment
                 return;
             }
             Random random = new Random();
-            int topicId = 0;
             // Picks a random monitoring topic; messages not found in the ICD are silently skipped.
-            topicId = (int)(_inspectTopicId.ToArray()[random.Next(_inspectTopicId.Count)]);
+            int topicId = (int)_inspectTopicId[random.Next(_inspectTopicId.Count)];
             IEnumerable<Message> msgs = from Message m in IcdParser.GetMessages()
                                          where m.TopicId == topicId
                                          select m;

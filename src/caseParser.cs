@@ -52,18 +52,18 @@ class caseParser
         {
             if (node.Name.Equals("message"))
             {
-                string msgName = node.Attributes["name"].Value.ToString();
+                string msgName = node.Attributes["name"].Value;
                 // The background and direction attributes are required: a missing one throws a
                 // NullReferenceException, and a background value other than true or false makes
                 // bool.Parse throw.
-                string isBackGroundMsg = node.Attributes["background"].Value.ToString();
+                string isBackGroundMsg = node.Attributes["background"].Value;
                 bool blIsBackGroundMsg = bool.Parse(isBackGroundMsg);
                 // If the name is not in the interface definition, GetMessage returns null and the
                 // message is skipped.
                 Message msg = new Message(IcdParser.GetMessage(msgName));
                 if (IcdParser.GetMessage(msgName) != null)
                 {
-                    if (node.Attributes["direction"].Value.ToString().Equals("recv"))
+                    if (node.Attributes["direction"].Value.Equals("recv"))
                     {
                         msg.IsRecvMsg = true;
                     }
@@ -89,7 +89,7 @@ class caseParser
             }
             else if (node.Name.Equals("refcase"))
             {
-                string strCaseFn = node.Attributes["ref"].Value.ToString();
+                string strCaseFn = node.Attributes["ref"].Value;
                 // With no workspace path set, parsing stops here and only the messages collected
                 // so far are returned; later siblings are dropped.
                 if (Form1.GetInstance().GetTestCaseWorkspacePath().Length == 0)
@@ -149,7 +149,6 @@ class caseParser
             SortedList periodMsgs = new SortedList();
             foreach (XmlNode periodNode in periodNodes)
             {
-                int index = periodNodes.IndexOf(periodNode);
                 int repeat = int.Parse(periodNode.Attributes["value"].Value);
                 List<XmlNode> fieldNodes = periodNode.ChildNodes.Cast<XmlNode>().Where(n => n.Name.Equals("field")).ToList();
                 int i = 0;
@@ -159,7 +158,7 @@ class caseParser
                 foreach (Field fd in msg1.Fields)
                 {
                     XmlNode fn = fieldNodes[i++];
-                    string fieldName = fn.Attributes["name"].Value.ToString();
+                    string fieldName = fn.Attributes["name"].Value;
                     string val = TrimNewLineAndTab(fn.ChildNodes[0].InnerText);
                     var c = from childNode in fn.ChildNodes.Cast<XmlNode>()
                             where childNode.Name.Equals("field")
@@ -170,7 +169,7 @@ class caseParser
                         foreach (Field chd in fd.Children)
                         {
                             XmlNode cc = c.ElementAt(j++);
-                            string childName = cc.Attributes["name"].Value.ToString();
+                            string childName = cc.Attributes["name"].Value;
                             string val1 = TrimNewLineAndTab(cc.ChildNodes[0].InnerText);
                             chd.Value = val1;
                         }
@@ -261,7 +260,7 @@ class caseParser
             foreach (Field fd in msg.Fields)
             {
                 XmlNode fn = fieldNodes[i++];
-                string fieldName = fn.Attributes["name"].Value.ToString();
+                string fieldName = fn.Attributes["name"].Value;
                 string val = TrimNewLineAndTab(fn.ChildNodes[0].InnerText);
                 var c = from childNode in fn.ChildNodes.Cast<XmlNode>()
                         where childNode.Name.Equals("field")
@@ -272,7 +271,7 @@ class caseParser
                     foreach (Field chd in fd.Children)
                     {
                         XmlNode cc = c.ElementAt(j++);
-                        string childName = cc.Attributes["name"].Value.ToString();
+                        string childName = cc.Attributes["name"].Value;
                         string val1 = TrimNewLineAndTab(cc.ChildNodes[0].InnerText);
                         chd.Value = val1;
                     }
