@@ -283,7 +283,7 @@ namespace simiExecutEnviroment
                         {
                             data[j + 12] = content[j];
                         }
-                        Form1.GetInstance().WriteLog(String.Format("时间:{0}, 发送消息:{1},主题:{2} 源:{3} 消息长度:{4}", DateTime.Now.Ticks / 10000, msg.MsgName, msg.TopicId, msg.SrcId, content.Length));
+                        Form1.GetInstance().WriteLog(String.Format("时间:{0}, 发送消息:{1},主题:{2} 源:{3} 消息长度:{4}", DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond, msg.MsgName, msg.TopicId, msg.SrcId, content.Length));
                         // Always sends the full 2048-byte buffer regardless of content length, so
                         // content beyond 2036 bytes is never sent.
                         int len = _clientSock.Send(data, MSG_LEN, SocketFlags.None);
@@ -299,9 +299,8 @@ namespace simiExecutEnviroment
                         SendInspectMsgByRandom();
                     }
 
-                    // Holds each step to at least 15 ms after the last send or receive; Ticks /
-                    // 10000 converts to milliseconds.
-                    while (DateTime.Now.Subtract(tm).Ticks / 10000 < 15)
+                    // Holds each step to at least 15 ms after the last send or receive.
+                    while (DateTime.Now.Subtract(tm).Ticks / TimeSpan.TicksPerMillisecond < 15)
                     {
                         Thread.Sleep(1);
                     }
