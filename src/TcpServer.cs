@@ -267,17 +267,14 @@ namespace simiExecutEnviroment
                         }
                         for (int j = 4; j < 8; j++)
                         {
-                            // The shift is j*8, so for j = 4..7 the shift is 32..56, and C# masks
-                            // an int shift count to its low 5 bits, making 32 act as 0. Bytes 4-7
-                            // hold SrcId's bytes 0-3 and bytes 8-11 hold the length's bytes 0-3.
-                            data[j] = (byte)((msg.SrcId >> j * 8) & 0xff);
+                            data[j] = (byte)((msg.SrcId >> (j - 4) * 8) & 0xff);
                         }
                         // Only the message at errorIndex is sent with its fields corrupted;
                         // errorIndex stays -1 when error simulation is off.
                         byte[] content = Coding.GetMsgContent(msg, errorIndex == i);
                         for (int j = 8; j < 12; j++)
                         {
-                            data[j] = (byte)((content.Length >> j * 8) & 0xff);
+                            data[j] = (byte)((content.Length >> (j - 8) * 8) & 0xff);
                         }
                         for (int j = 0; j < content.Length; j++)
                         {
@@ -348,12 +345,12 @@ namespace simiExecutEnviroment
             }
             for (int j = 4; j < 8; j++)
             {
-                data[j] = (byte)((msg.SrcId >> j * 8) & 0xff);
+                data[j] = (byte)((msg.SrcId >> (j - 4) * 8) & 0xff);
             }
             byte[] content = Coding.GetMsgContent(msg, false);
             for (int j = 8; j < 12; j++)
             {
-                data[j] = (byte)((content.Length >> j * 8) & 0xff);
+                data[j] = (byte)((content.Length >> (j - 8) * 8) & 0xff);
             }
             for (int j = 0; j < content.Length; j++)
             {
