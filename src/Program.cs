@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using System.Collections;
 
 namespace simiExecutEnviroment
 {
@@ -13,26 +12,6 @@ namespace simiExecutEnviroment
         [STAThread]
         static void Main(string[] args)
         {
-
-            // These two lists are built here and then never read.
-            ArrayList array1 = new ArrayList();
-            for (int i=0;i<10;i++)
-            {
-                Field f = new Field();
-                f.Name = i.ToString();
-                f.Value = i;
-                array1.Add(f);
-            }
-
-            ArrayList array2 = new ArrayList();
-            foreach(object obj in array1)
-            {
-                Field f = (Field)obj;
-                Field f1 = new Field(f);
-                f1.Name = f.Name + "a2";
-                array2.Add(f1);
-            }
-
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
            
